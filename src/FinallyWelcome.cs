@@ -114,7 +114,7 @@ public sealed class FinallyWelcome : BaseUnityPlugin
                 if (text.StartsWith(prefix, StringComparison.Ordinal)) text = text.Substring(prefix.Length);
                 message = "<color=#FFD700>Rule #" + delivery.Step + "</color>\n<size=24>" + Wrap(text) + "</size>";
             }
-            ZRoutedRpc.instance.InvokeRoutedRPC(peer.m_uid, "ShowMessage", new object[] { 2, message });
+            ZRoutedRpc.instance.InvokeRoutedRPC(peer.m_uid, "ShowMessage", 2, message);
             delivery.Step++; delivery.Due = now + 5f;
         }
     }
